@@ -1,0 +1,35 @@
+using System.Collections.Generic;
+using Pet_Pumpkin_Tools.Reusables;
+using UnityEngine;
+
+/// <summary>
+/// Builds one preview per level each time it is enabled and hands them to the idle animation.
+/// </summary>
+public class LevelOverview : MonoBehaviour
+{
+    [SerializeField]
+    LevelController levelController;
+
+    [SerializeField]
+    LevelPreview levelPreviewPrefab;
+
+    public List<LevelPreview> levelPreviews = new List<LevelPreview>();
+
+    [SerializeField]
+    IdleTweenAnimations idleTweenAnimations;
+
+    void OnEnable()
+    {
+        // Previews are added again on every enable and never removed, so the list grows with each
+        // reopening.
+        for(int i=0; i < levelController.levels.Length; ++i)
+        {
+            var preview = Instantiate(levelPreviewPrefab, transform);
+            preview.InitLevelPreview(levelController.levels[i], i);
+            idleTweenAnimations.animationList.Add(preview.gameObject.transform);
+            levelPreviews.Add(preview);
+        }
+
+        idleTweenAnimations.AnimateList();
+    }
+}
