@@ -20,7 +20,7 @@ public class ButtonListener : MonoBehaviour {
         if(level.buttonTilemap.GetTile(atPos) == null)
             return;
             
-        if(actionType == ButtonActionType.Door) {
+        if(actionType == ButtonActionType.DoorToggle) {
             if(Level.Match(level.buttonTilemap, atPos, TilePool.i.doorClosed)) {
                 OpenDoor(atPos);
             }            

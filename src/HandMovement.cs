@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using CalreLor;
+using PetPumpkin;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -574,7 +574,7 @@ public class HandMovement : MonoBehaviour
         // still saved after LevelComplete has fired.
         stepStack.TakeSnapshot();
         
-        CalreLor.Singleton<StatSender>.Instance.totalMoves++;
+        PetPumpkin.Singleton<StatSender>.Instance.totalMoves++;
 
         return true;
     }

@@ -1,3 +1,4 @@
+using PetPumpkin.Reusables;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 
@@ -58,7 +59,7 @@ public class Level : MonoBehaviour
     /// <summary>
     /// True when any tile in the array has the same name; an empty array gives false.
     /// </summary>
-    public static bool Match(TileBase match, TileBase[] tiles)
+    public static bool Match(TileBase match, params TileBase[] tiles)
     {
         foreach(TileBase tile in tiles)
         {

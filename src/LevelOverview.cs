@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Pet_Pumpkin_Tools.Reusables;
+using PetPumpkin.Reusables;
 using UnityEngine;
 
 /// <summary>

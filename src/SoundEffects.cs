@@ -2,26 +2,6 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Names are used as they stand, including "buttomPress"; each has its own AudioSource below.
-/// </summary>
-public enum SFX
-{
-    armCut,
-    armDisappear,
-    blockPush,
-    buttomPress,
-    doorOpen,
-    endingClap,
-    endingJingle,
-    gameCompleteJingle,
-    handMove,
-    handNotMove,
-    restart,
-    undo,
-    woosh
-}
-
-/// <summary>
 /// Plays sounds requested through the static PlaySFX action; only an enabled instance responds.
 /// </summary>
 public class SoundEffects : MonoBehaviour

@@ -1,5 +1,4 @@
 using PetPumpkin;
-using PetPumpkin.SaveData;
 using UnityEngine;
 
 public class TimeKeeper : Singleton<TimeKeeper>
