@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using TMPro;
 using DG.Tweening;
+using UnityEngine.InputSystem;
 
 /// <summary>
 /// Fades music around level ends and lets the player mute music and all sound effects together.
@@ -11,17 +12,25 @@ public class AudioManager : MonoBehaviour
     private HandMovementInputActions inputActions;
     
     #region LifeCycle
+    private void Awake(){
+        inputActions = new HandMovementInputActions();
+    }
+
     /// <summary>
     /// Subscriptions are removed in OnDisable, so a disabled manager no longer reacts to level or
     /// jingle events.
     /// </summary>
     private void OnEnable(){
+        inputActions.Enable();
+        inputActions.GameControl.MuteToggle.performed += OnMuteToggle;
         LevelController.LevelComplete += GameEndMute;
         Unmute += GameStartUnmute;
         EndJingleCompleteUnmute += GameStartUnmute;
     }
 
     private void OnDisable(){
+        inputActions.Disable();
+        inputActions.GameControl.MuteToggle.performed -= OnMuteToggle;
         LevelController.LevelComplete -= GameEndMute;
         Unmute -= GameStartUnmute;
         EndJingleCompleteUnmute -= GameStartUnmute;
@@ -65,7 +74,7 @@ public class AudioManager : MonoBehaviour
     #region player input
     private bool mutedByPlayer = false; 
 
-    private void OnMuteToggle(){
+    private void OnMuteToggle(InputAction.CallbackContext ctx){
         // Music and every sfx source share one flag, so they are always muted or unmuted together.
         mutedByPlayer = !mutedByPlayer;
         musicSource.mute = mutedByPlayer;

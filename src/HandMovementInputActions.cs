@@ -85,7 +85,7 @@ public class HandMovementInputActions
 
     public class GameControlActions : ActionMap
     {
-        public readonly InputAction Accept, Menu, UndoMove, RestartLevel, OpenFullGameURL;
+        public readonly InputAction Accept, Menu, UndoMove, RestartLevel, OpenFullGameURL, MuteToggle, LevelOverview;
 
         public GameControlActions()
         {
@@ -94,6 +94,8 @@ public class HandMovementInputActions
             UndoMove = Button("UndoMove", "<Keyboard>/z", "<Gamepad>/buttonWest");
             RestartLevel = Button("RestartLevel", "<Keyboard>/r", "<Gamepad>/buttonNorth");
             OpenFullGameURL = Button("OpenFullGameURL", "<Keyboard>/g");
+            MuteToggle = Button("MuteToggle", "<Keyboard>/m");
+            LevelOverview = Button("LevelOverview", "<Keyboard>/l");
         }
     }
 

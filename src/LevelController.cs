@@ -179,6 +179,7 @@ public class LevelController : MonoBehaviour
         inputActions.GameControl.Accept.performed += AcceptPressed;
         inputActions.GameControl.Menu.performed += MenuToggle;
         inputActions.GameControl.OpenFullGameURL.performed += OpenFullGameURL;
+        inputActions.GameControl.LevelOverview.performed += GoToLevelOverview;
         LevelComplete += OnLevelComplete;
         // The title screen appears only after the 2 s curtain fade, and it is the title screen
         // that first enables Accept.
@@ -209,6 +210,7 @@ public class LevelController : MonoBehaviour
         ForceLoadLevel -= OnForceLoadLevel;
         LevelComplete -= OnLevelComplete;
         inputActions.GameControl.OpenFullGameURL.performed -= OpenFullGameURL;
+        inputActions.GameControl.LevelOverview.performed -= GoToLevelOverview;
     }
 
     public void FullscreenToggle()
