@@ -96,9 +96,8 @@ public static class Program
         {
             screen.Add($"{text.name}: {text.text.Replace("\n", " ")}");
         }
-        screen.Add("progress: " + string.Concat(UnityEngine.Object.FindObjectsOfType<LevelCheckbox>()
-            .Select(c => c.transform.GetChild(0).GetComponent<Image>().color.a > 0.5f ? "[x]" : "[ ]")));
-        screen.Add("buttons: " + string.Join(", ", Host.Buttons().Select(b => $"[{Host.Label(b)}]")));
+        screen.Add("progress: " + Progress());
+        screen.Add("buttons: " + string.Join(", ", Host.Buttons().Select(b => $"[{Host.Label(b)?.Replace("\n", "")}]")));
         GameObject selected = EventSystem.current?.currentSelectedGameObject;
         if (selected != null)
         {
@@ -111,6 +110,12 @@ public static class Program
         Host.OpenedUrls.Clear();
         return string.Join(Environment.NewLine, screen) + Environment.NewLine;
     }
+
+    /// <summary>
+    /// One box a level checkbox, ticked once its tick has faded in.
+    /// </summary>
+    public static string Progress()
+        => string.Concat(UnityEngine.Object.FindObjectsOfType<LevelCheckbox>().Select(c => c.transform.GetChild(0).GetComponent<Image>().color.a > 0.5f ? "[x]" : "[ ]"));
 
     /// <summary>
     /// The three tilemaps overlaid, a character per tile: hands point the way they face.

@@ -81,7 +81,7 @@ namespace StandIn
         /// <summary>
         /// One frame: a pending scene load, Starts, Updates, coroutines, Invokes, tweens.
         /// </summary>
-        public static void Frame()
+        private static void Frame()
         {
             if (PendingScene >= 0)
             {

@@ -11,7 +11,6 @@ namespace UnityEngine.InputSystem
     {
         Value,
         Button,
-        PassThrough,
     }
 
     public class InputAction
@@ -21,19 +20,15 @@ namespace UnityEngine.InputSystem
         private readonly List<(string path, object value)> bindings = new List<(string path, object value)>();
         private readonly HashSet<string> heldControls = new HashSet<string>();
 
-        public string name { get; }
-
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
         public event Action<CallbackContext> canceled;
 
-        public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
+        /// <summary>
+        /// The name and type are the asset's; the stand-in reads neither.
+        /// </summary>
+        public InputAction(string name, InputActionType type)
         {
-            this.name = name;
-            if (binding != null)
-            {
-                AddBinding(binding);
-            }
         }
 
         public void AddBinding(string path) => bindings.Add((path, 1f));

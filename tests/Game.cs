@@ -14,7 +14,7 @@ using Xunit;
 /// </summary>
 public static class Game
 {
-    public static void Start(int savedLevel = 0)
+    public static void Start(int savedLevel = 0, float seconds = 2.5f)
     {
         Host.PlayerPrefsPath = Path.Combine(Path.GetTempPath(), $"hands-meet-tests-{Environment.ProcessId}.txt");
         File.Delete(Host.PlayerPrefsPath);
@@ -30,7 +30,7 @@ public static class Game
         Host.OpenedUrls.Clear();
         GameScene.Register();
         Host.LoadScene(0);
-        Host.Run(2.5f);
+        Host.Run(seconds);
     }
 
     /// <summary>
@@ -53,6 +53,13 @@ public static class Game
     public static Level Level => UnityEngine.Object.FindObjectOfType<Level>();
 
     public static string Board => string.Join("\n", Program.Board(Level));
+
+    public static string Row(int y) => Program.Board(Level).Reverse().ElementAt(y);
+
+    /// <summary>
+    /// The text of that object, shown or hidden.
+    /// </summary>
+    public static string Label(string name) => Host.Objects.Single(o => o.name == name).GetComponent<TMP_Text>().text;
 
     public static string Text(string name) => UnityEngine.Object.FindObjectsOfType<TMP_Text>().FirstOrDefault(t => t.name == name)?.text;
 }

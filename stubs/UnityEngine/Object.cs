@@ -104,22 +104,9 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        [SerializeField] private bool isEnabled = true;
+        public bool enabled = true;
         internal bool awoken;
         internal bool enableSent;
-
-        public bool enabled
-        {
-            get => isEnabled;
-            set
-            {
-                isEnabled = value;
-                if (awoken && gameObject.activeInHierarchy)
-                {
-                    Host.Wake(this, value);
-                }
-            }
-        }
     }
 
     public class MonoBehaviour : Behaviour
@@ -163,7 +150,6 @@ namespace UnityEngine
 
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
-        public Quaternion rotation = Quaternion.identity;
 
         public Vector3 position
         {

@@ -33,8 +33,6 @@ namespace UnityEngine
     public enum FullScreenMode
     {
         ExclusiveFullScreen = 0,
-        FullScreenWindow = 1,
-        MaximizedWindow = 2,
         Windowed = 3,
     }
 
