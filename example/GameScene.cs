@@ -235,7 +235,8 @@ public static class GameScene
 
     private static HandMovement Hand(string name, bool isLeftHand, Vector3Int basePos, HandDirection start, int maxLength, Level level, StepStack stepStack)
     {
-        GameObject handObject = Child(name, level.transform, true, typeof(SpriteRenderer), typeof(HideSpriteOnAwake));
+        GameObject handObject = Child(name, level.transform, true, typeof(SpriteRenderer));
+        handObject.AddComponent<HideSpriteOnAwake>();
         handObject.transform.localPosition = new Vector3(basePos.x + 0.5f, basePos.y + 0.5f, 0);
         HandMovement hand = handObject.AddComponent<HandMovement>();
         GameObject label = Child(name + "Length", handObject.transform, true, typeof(RectTransform));

@@ -254,7 +254,9 @@ public class JobTests
     [Fact]
     public void SceneHelpersHideMoveAndLabelTheirObjects()
     {
-        Game.StartLevel(0);
+        Game.Start();
+        Assert.Null(Game.Text("SuccessText"));
+        Game.Play("enter");
 
         Assert.False(Host.Objects.Single(o => o.name == "ControlsButtonWebGL").activeSelf);
         Assert.True(Host.Objects.Single(o => o.name == "ControlsButton").activeSelf);
