@@ -213,21 +213,13 @@ namespace StandIn
             }
         }
 
+        /// <summary>
+        /// Destroys a GameObject at once: OnDisable and OnDestroy through its hierarchy.
+        /// </summary>
         internal static void Destroy(Object obj)
         {
             if (obj == null)
             {
-                return;
-            }
-            if (obj is Component component)
-            {
-                Wake(component, false);
-                if (component is Behaviour { awoken: true } behaviour)
-                {
-                    Send(behaviour, "OnDestroy");
-                }
-                component.destroyed = true;
-                component.gameObject.components.Remove(component);
                 return;
             }
             var gameObject = (GameObject)obj;
