@@ -47,7 +47,7 @@ namespace StandIn
 
         public static string PlayerPrefsPath = "PlayerPrefs.txt";
 
-        public static double Time { get; private set; }
+        private static double Time;
 
         public static int ActiveScene { get; private set; }
 
