@@ -3,7 +3,7 @@ using PetPumpkin.Reusables;
 using UnityEngine;
 
 /// <summary>
-/// Builds one preview per level each time it is enabled and hands them to the idle animation.
+/// Builds one preview per level the first time it is shown and hands them to the idle animation.
 /// </summary>
 public class LevelOverview : MonoBehaviour
 {
@@ -18,10 +18,8 @@ public class LevelOverview : MonoBehaviour
     [SerializeField]
     IdleTweenAnimations idleTweenAnimations;
 
-    void OnEnable()
+    void Start()
     {
-        // Previews are added again on every enable and never removed, so the list grows with each
-        // reopening.
         for(int i=0; i < levelController.levels.Length; ++i)
         {
             var preview = Instantiate(levelPreviewPrefab, transform);

@@ -224,6 +224,9 @@ public class JobTests
         Assert.Equal(new[] { "0", "1", "2" }, Host.Buttons().Select(Host.Label));
         Assert.Equal("1", Host.Label(EventSystem.current.currentSelectedGameObject.GetComponent<Button>()));
 
+        Game.Play("click 1", "wait 1", "l", "wait 1");
+        Assert.Equal(new[] { "0", "1", "2" }, Host.Buttons().Select(Host.Label));
+
         Game.Play("click 2");
         Assert.Equal("2 - flip and shove", Game.Text("Level"));
     }
