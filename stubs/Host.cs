@@ -129,11 +129,12 @@ namespace StandIn
         public static void Release(string control) => InputAction.Release(control);
 
         /// <summary>
-        /// Clicks the active, interactable Button whose object has that name or whose label shows that text.
+        /// Clicks the active, interactable Button whose object has that name or whose label shows that
+        /// text, line breaks removed as the screen prints it.
         /// </summary>
         public static bool Click(string nameOrLabel)
         {
-            Button button = Buttons().FirstOrDefault(b => b.name == nameOrLabel || Label(b) == nameOrLabel);
+            Button button = Buttons().FirstOrDefault(b => b.name == nameOrLabel || Label(b)?.Replace("\n", "") == nameOrLabel);
             button?.onClick.Invoke();
             return button != null;
         }
