@@ -136,15 +136,14 @@ public class StepStack : MonoBehaviour
     }
 
     /// <summary>
-    /// Appends the current state. Hand step lists are deep-copied, but the button array is stored
-    /// by reference.
+    /// Appends the current state. Hand step lists and level buttons are deep-copied.
     /// </summary>
     public void TakeSnapshot()
     {
         TileData[] handTilemapSnapshot = GetTileDataFromTilemap(level.handTilemap);
         TileData[] elementTilemapSnapshot = GetTileDataFromTilemap(level.elementTilemap);
         TileData[] buttonTilemapSnapshot = GetTileDataFromTilemap(level.buttonTilemap);
-        LevelButton[] levelButtons = level.buttonListener.levelButtons;
+        LevelButton[] levelButtons = CopyLevelButtons(level.buttonListener.levelButtons);
 
         // Hand positions and lengths are value types, so they are copied at this point.
         HandData leftHandData = new HandData(level.handLeft.currentHandPos, level.handLeft.transform.position, level.handLeft.lengthRemaining, CopyPosDirList(level.handLeft.posDirSteps));
@@ -169,6 +168,26 @@ public class StepStack : MonoBehaviour
         }
 
         return newPosDirList;
+    }
+
+    /// <summary>
+    /// Builds new LevelButton objects so the copy shares no isPressed flags with the source array.
+    /// </summary>
+    private LevelButton[] CopyLevelButtons(LevelButton[] levelButtons)
+    {
+        LevelButton[] newLevelButtons = new LevelButton[levelButtons.Length];
+
+        for(int i = 0; i < levelButtons.Length; i++)
+        {
+            newLevelButtons[i] = new LevelButton
+            {
+                ButtonPosition = levelButtons[i].ButtonPosition,
+                ButtonActionPositions = levelButtons[i].ButtonActionPositions,
+                isPressed = levelButtons[i].isPressed
+            };
+        }
+
+        return newLevelButtons;
     }
 
     public void GoBackOneSnapshot(InputAction.CallbackContext ctx)
@@ -205,7 +224,7 @@ public class StepStack : MonoBehaviour
         Snapshot lastSnapshot = snapshots[snapshots.Count - 1];
 
         // Bring back the level buttons, so their isPressed state is the same.
-        level.buttonListener.levelButtons = lastSnapshot.levelButtons;
+        level.buttonListener.levelButtons = CopyLevelButtons(lastSnapshot.levelButtons);
 
         // Reload the tiledata from before, and place it in the tilemaps
         level.handTilemap.ClearAllTiles();

@@ -132,6 +132,20 @@ public class RuleTests
     }
 
     [Fact]
+    public void UndoBringsBackEachButtonsPressedState()
+    {
+        Game.StartLevel(2);
+        Game.Play("s", "w");
+        Host.Sounds.Clear();
+
+        Game.Play("z");
+
+        Assert.Equal("#.|.d<R.#", Game.Row(2));
+        Assert.Equal("#.*.#...#", Game.Row(1));
+        Assert.Equal(new[] { "undo" }, Host.Sounds);
+    }
+
+    [Fact]
     public void SkipIsDisabledInSpeedrunModeAndAfterTheLevelIsComplete()
     {
         Game.StartLevel(0);
