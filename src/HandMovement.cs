@@ -692,9 +692,10 @@ public class HandMovement : MonoBehaviour
                 else      // MOVE OTHER HAND
                 {
                     bool noBlockersFound = true;
+                    // A segment of the other arm cannot move onto a cell of this arm.
                     foreach (var posDir in otherHand.posDirSteps)
                     {
-                        if (HandBasePushArmBlockers(posDir.position, direction))
+                        if (HandBasePushArmBlockers(posDir.position, direction) || IsThisHand(GetProjectedPosition(posDir.position, direction)))
                         {
                             noBlockersFound = false;
                             break;

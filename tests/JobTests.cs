@@ -68,6 +68,27 @@ public class JobTests
         Assert.Equal("#|.+--R.#", Game.Row(2));
         Assert.Equal("#^T.#...#", Game.Row(1));
         Assert.Contains("blockPush", Host.Sounds);
+
+        // The pushed arm's hand would land on the pushing arm's base.
+        LevelMap level0 = LevelMap.All[0];
+        LevelMap.All[0] = new LevelMap
+        {
+            name = "wrap around",
+            rows = new[] { "#####", "#...#", "#..R#", "#.L.#", "#####" },
+            leftStart = HandDirection.Up, rightStart = HandDirection.Up, leftLength = 1, rightLength = 5,
+        };
+        try
+        {
+            Game.StartLevel(0);
+        }
+        finally
+        {
+            LevelMap.All[0] = level0;
+        }
+        Game.Play("left", "left", "down", "down", "right");
+        Assert.Equal("#|^R#", Game.Row(2));
+        Assert.Equal("#vL.#", Game.Row(1));
+        Assert.Equal("handNotMove", Host.Sounds.Last());
     }
 
     [Fact]
