@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using PetPumpkin;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -574,7 +573,7 @@ public class HandMovement : MonoBehaviour
         // still saved after LevelComplete has fired.
         stepStack.TakeSnapshot();
         
-        PetPumpkin.Singleton<StatSender>.Instance.totalMoves++;
+        StatSender.Instance.totalMoves++;
 
         return true;
     }
