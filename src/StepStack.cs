@@ -237,7 +237,7 @@ public class StepStack : MonoBehaviour
         // Bring back the hand data for left hand
         level.handLeft.transform.position = lastSnapshot.leftHandData.basePosition;
         level.handLeft.lengthRemaining = lastSnapshot.leftHandData.lengthRemaining;
-        level.handLeft.currentHandPos = lastSnapshot.leftHandData.transform;
+        level.handLeft.currentHandPos = lastSnapshot.leftHandData.currentHandPos;
         // Copied again so later moves that change posDirSteps cannot alter the stored snapshot.
         level.handLeft.posDirSteps = CopyPosDirList(lastSnapshot.leftHandData.handPosDirList);
         level.handLeft.UpdateLengthText();
@@ -245,7 +245,7 @@ public class StepStack : MonoBehaviour
         // Bring back the hand data for right hand
         level.handRight.transform.position = lastSnapshot.rightHandData.basePosition;
         level.handRight.lengthRemaining = lastSnapshot.rightHandData.lengthRemaining;
-        level.handRight.currentHandPos = lastSnapshot.rightHandData.transform;
+        level.handRight.currentHandPos = lastSnapshot.rightHandData.currentHandPos;
         level.handRight.posDirSteps = CopyPosDirList(lastSnapshot.rightHandData.handPosDirList);
         level.handRight.UpdateLengthText();
 
@@ -333,14 +333,14 @@ public class TileData
 
 public class HandData
 {
-    public Vector3Int transform;
+    public Vector3Int currentHandPos;
     public Vector3 basePosition;
     public int lengthRemaining;
     public List<PositionDirection> handPosDirList;
 
-    public HandData(Vector3Int transform, Vector3 basePosition, int lengthRemaining, List<PositionDirection> handPosDirList)
+    public HandData(Vector3Int currentHandPos, Vector3 basePosition, int lengthRemaining, List<PositionDirection> handPosDirList)
     {
-        this.transform = transform;
+        this.currentHandPos = currentHandPos;
         this.basePosition = basePosition;
         this.lengthRemaining = lengthRemaining;
         this.handPosDirList = handPosDirList;
