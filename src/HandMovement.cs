@@ -166,8 +166,7 @@ public class HandMovement : MonoBehaviour
 
     public void SpawnBase()
     {
-        Vector3Int basePos = Vector3Int.zero;
-        basePos = level.handTilemap.WorldToCell(transform.position);
+        Vector3Int basePos = level.handTilemap.WorldToCell(transform.position);
         posDirSteps.Add(new PositionDirection(basePos, HandDirectionToVector2(handStartDirection)));
 
         TileBase tileToSpawn = isLeftHand ? TilePool.i.handBase : TilePool.i.handBaseR;
@@ -466,7 +465,6 @@ public class HandMovement : MonoBehaviour
         
         var projectedPos = GetProjectedPosition(currentHandPos, moveDirection);
         var projectedTile = TilePool.i.hand;
-        bool dontRotate = false;
         
         // With only base and hand left, the previous cell is the base, so the arm cannot retract
         // any further.
@@ -556,7 +554,7 @@ public class HandMovement : MonoBehaviour
         var setDirection = movingToPreviousPos ? DirectionToEuler(previousPosDir.direction) : DirectionToEuler(moveDirection);
         currentHandPos = projectedPos;
         level.handTilemap.SetTile(currentHandPos, projectedTile);
-        if(!dontRotate) RotateTile(currentHandPos, setDirection);
+        RotateTile(currentHandPos, setDirection);
         
         if (movingToPreviousPos)
         {

@@ -132,6 +132,6 @@ public class SpeedRunner : MonoBehaviour
         if(!speedRunning)
             return;
         // Seconds with two decimals, e.g. 83.456 shows as 83.46.
-        text.text = $"{(totalRunTime).ToString("f2")}";
+        text.text = totalRunTime.ToString("f2");
     }
 }
