@@ -482,17 +482,17 @@ public class HandMovement : MonoBehaviour
             // When more than one tilemap has a tile in the target cell, the element map wins over
             // the hand map, and the hand map wins over the button map. Only the tile that wins is
             // checked below.
-            string names = "";
+            string tileName = "";
             if(buttonTile != null)
-                names = buttonTile.name;
+                tileName = buttonTile.name;
             
             if(handTile != null)
-                names = handTile.name;
+                tileName = handTile.name;
             
             if(elementTile != null)
-                names = elementTile.name;
+                tileName = elementTile.name;
             
-            if (names == TilePool.i.wall.name || names == TilePool.i.doorClosed.name)
+            if (tileName == TilePool.i.wall.name || tileName == TilePool.i.doorClosed.name)
             {
                 return false;
             }
@@ -501,7 +501,7 @@ public class HandMovement : MonoBehaviour
             // onto the previous segment goes past this check.
             if (!movingToPreviousPos)
             {
-                if (names == TilePool.i.armBend.name || names == TilePool.i.armLine.name || names == TilePool.i.handPressButton.name)
+                if (tileName == TilePool.i.armBend.name || tileName == TilePool.i.armLine.name || tileName == TilePool.i.handPressButton.name)
                 {
                     return false;
                 }
@@ -511,9 +511,9 @@ public class HandMovement : MonoBehaviour
             // Bases can be pushed only when pushingArm is set. originator marks the first push in
             // a chain, so the whole arm is moved only once. pushingArm is cleared only on a failed
             // push, so it stays set after a push that works.
-            if (Level.Match(names, TilePool.i.pushable) || Level.Match(names, TilePool.i.pushableHand) || Level.Match(names, TilePool.i.handBase) || Level.Match(names, TilePool.i.handBaseR))
+            if (Level.Match(tileName, TilePool.i.pushable) || Level.Match(tileName, TilePool.i.pushableHand) || Level.Match(tileName, TilePool.i.handBase) || Level.Match(tileName, TilePool.i.handBaseR))
             {
-                if (names == TilePool.i.handBase.name || names == TilePool.i.handBaseR.name )
+                if (tileName == TilePool.i.handBase.name || tileName == TilePool.i.handBaseR.name )
                 {
                     pushingArm = true;
                 }
