@@ -8,9 +8,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// One test a job of JOBS.md, played from the start on the example's scene as a player plays it.
+/// Each part of the game, played from the start on the example's scene as a player plays it.
 /// </summary>
-public class JobTests
+public class PlayTests
 {
     [Fact]
     public void StartUpFadesToTheTitleTicksFinishedLevelsAndAcceptStartsTheSavedOne()
